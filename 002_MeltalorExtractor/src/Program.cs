@@ -83,8 +83,8 @@ namespace Meltalor.Extractor
                 LiModule.init(new LiWinCoreProvider());
                 // Every message goes to both writers, so console output and log.txt stay
                 // identical.
-                LiModule.LogWriter += new LiLogWriterConsole();
-                LiModule.LogWriter += new LiLogWriterStream(logWriter);
+                LiModule.logWriter += new LiLogWriterConsole();
+                LiModule.logWriter += new LiLogWriterStream(logWriter);
 
 
                 LiModule.logWriter.logNoLine("Listing TS stream...");
@@ -141,7 +141,7 @@ namespace Meltalor.Extractor
                 }
                 else if (File.Exists(tsPath))
                 {
-                    var liStorage = LiWinStorge.createLiStorage(Path.GetDirectoryName(tsPath), false);
+                    var liStorage = LiWinStorge.createLiStorage(Path.GetDirectoryName(Path.GetFullPath(tsPath)), false);
                     tsStorageItems.Add(new LiStorageItem(liStorage, Path.GetFileName(tsPath)));
                 }
                 else
