@@ -10,31 +10,32 @@ namespace Meltalor.Core
     }
 
     /// <summary>
-    /// Writes log messages; writers joined with + form a chain, and the format forms write to each
-    /// of them. A message with no arguments is written as it is, so braces in it stay.
+    /// Writes log messages; writer + other gives a writer that writes to both. A message with no
+    /// arguments is written as it is, so braces in it stay.
     /// </summary>
     public abstract class LiLogWriter
     {
-        private LiLogWriter next;
+        private class Pair : LiLogWriter
+        {
+            public LiLogWriter first, second;
+
+            public override void log(LiLogType logType, bool newLine, string value)
+            {
+                first.log(logType, newLine, value);
+                second.log(logType, newLine, value);
+            }
+        }
 
         public abstract void log(LiLogType logType, bool newLine, string value);
 
         public static LiLogWriter operator +(LiLogWriter writer, LiLogWriter other)
         {
-            if (writer == null)
-                return other;
-            var last = writer;
-            while (last.next != null)
-                last = last.next;
-            last.next = other;
-            return writer;
+            return writer == null ? other : new Pair { first = writer, second = other };
         }
 
         private void write(LiLogType logType, bool newLine, string format, object[] args)
         {
-            var value = args.Length == 0 ? format : string.Format(format, args);
-            for (var w = this; w != null; w = w.next)
-                w.log(logType, newLine, value);
+            log(logType, newLine, args.Length == 0 ? format : string.Format(format, args));
         }
 
         public void log(string format, params object[] args) { write(LiLogType.LOG_NORMAL, true, format, args); }

@@ -160,7 +160,7 @@ namespace Meltalor.Extractor {
                 };
                 Process.Start(proc);
             } catch(FileNotFoundException) {
-                LiApp.current.showAlert(LiAlertType.Error, LiStringId.launchViewer_error, 0);
+                LiApp.current.showAlert(LiAlertType.error, LiStringId.msg_canFindViewer, 0);
             }
         }
     }

@@ -1,10 +1,5 @@
 using Meltalor.Extractor.App;
 using Meltalor.Extractor.Properties;
-using Meltalor.Common.Base;
-using Meltalor.Common.Base.Json;
-using Meltalor.Common.Log;
-using Meltalor.Common;
-using Meltalor.Common.Legacy;
 using Microsoft.Win32;
 using System;
 using System.ComponentModel;
@@ -131,6 +126,8 @@ namespace Meltalor.Extractor
 			var prop = e.PropertyName;
 			BeginInvoke(new Action(() =>
 			{
+				if (prop == nameof(app.title))
+					Text = app.title;
 			}));
 		}
 

@@ -70,9 +70,16 @@ namespace Meltalor.Extractor
         private readonly LiStorageItem[] storageItems;
         private readonly LiStorage destination;
         private readonly int pidToExtract;
+        private bool canceled;
 
         public LiKey[] keys { get; set; } = new LiKey[0];
         public LiExtractorStat stat { get; private set; } = new LiExtractorStat();
+
+        /// <summary>
+        /// The percentage of the inputs' packets read.
+        /// </summary>
+        public int progressValue { get; private set; }
+        public event EventHandler progressChanged;
 
         /// <summary>
         /// pidToExtract 0 takes every PID.
@@ -84,10 +91,19 @@ namespace Meltalor.Extractor
             this.pidToExtract = pidToExtract;
         }
 
+        /// <summary>
+        /// Stops the extraction at the next packet; the unit being received is dropped.
+        /// </summary>
+        public void cancel()
+        {
+            canceled = true;
+        }
+
         public void start()
         {
             var packet = new byte[LiWiseTsFileFinder.packetSize];
-            foreach (var item in storageItems)
+            long size = storageItems.Sum(x => x.storage.getStreamSize(x.name)), read = 0;
+            foreach (var item in storageItems.TakeWhile(x => !canceled))
                 using (var stream = item.storage.openStreamRead(item.name, 0))
                 {
                     if (!LiWiseTsFileFinder.isTs(stream))
@@ -102,9 +118,15 @@ namespace Meltalor.Extractor
                     var units = new Dictionary<int, Unit>();
                     var counters = new Dictionary<int, int>();
 
-                    while (LiWiseTsFileFinder.read(stream, packet) == packet.Length)
+                    while (!canceled && LiWiseTsFileFinder.read(stream, packet) == packet.Length)
                     {
                         tsStat.packets++;
+                        read += packet.Length;
+                        if (read * 100 / size != progressValue)
+                        {
+                            progressValue = (int)(read * 100 / size);
+                            progressChanged?.Invoke(this, EventArgs.Empty);
+                        }
                         int pid = (packet[1] & 0x1F) << 8 | packet[2];
                         int adaptation = (packet[3] >> 4) & 3;
                         if (packet[0] != 0x47 || (pidToExtract != 0 && pid != pidToExtract) || (adaptation & 1) == 0)
@@ -138,8 +160,9 @@ namespace Meltalor.Extractor
                             units.Remove(pid);
                     }
 
-                    foreach (var unit in units.Values)
-                        finish(unit, tsStat);
+                    if (!canceled)
+                        foreach (var unit in units.Values)
+                            finish(unit, tsStat);
                 }
         }
 
