@@ -53,7 +53,7 @@ namespace Meltalor.Core
 
         public Stream createStream(string name, int bufferSize)
         {
-            return storage.openStream(name, LiStreamMode.Create, LiStreamAccess.Write, LiStreamShare.None, bufferSize);
+            return storage.openStream(name, LiStreamMode.Create, LiStreamAccess.Write, LiStreamShare.Read, bufferSize);
         }
     }
 

@@ -149,5 +149,109 @@ namespace Meltalor.Tests
             Assert.Equal("false", call("is_supported", "sendEmail"));
             Assert.Equal("false", call("is_enabled", "launchContentsViewer"));
         }
+        /// <summary>
+        /// Starts an extraction as the page does and answers the message id of its result alert.
+        /// </summary>
+        private string run(string call = "start")
+        {
+            int count = page.alerts.Length;
+            this.call("start");
+            if (call != "start")
+                this.call(call);
+            waitFor(() => page.alerts.Length > count && !app.is_busy);
+            return page.alerts[count].Split(' ')[1];
+        }
+
+        private string folder(string name)
+        {
+            Directory.CreateDirectory(Path.Combine(dir, name));
+            return Path.Combine(dir, name) + "/";
+        }
+
+        [Fact]
+        public void sourceAndDestinationAreChosen()
+        {
+            call("fireAgentLoaded", "agent");
+            Assert.Equal("alert msg_noRemovableStorage form_close_button", page.alerts.Single());
+            app.sourceUri = new Uri(folder("src"));
+            Assert.Equal(folder("src"), JsonConvert.DeserializeObject(call("sourceName")));
+            call("selectDestinationInSource");
+            Assert.Equal(call("sourceName"), call("destinationName"));
+            call("selectDestinationInDevice");
+            Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.Personal), app.destinationName);
+            Assert.Equal("false", call("desStorageSameAsSrcStorage"));
+            Assert.True(app.destinationFreeSpace > 0);
+        }
+
+        [Fact]
+        public void extractionBranchesEndInOneAlert()
+        {
+            Assert.Equal("msg_noSrcStorage", run());
+            app.sourceUri = new Uri(folder("src"));
+            call("selectDestinationInSource");
+            Assert.Equal("msg_couldntFindAnyTS", run());
+            Assert.Equal(1, app.track_missed);
+            new Ts().add(100, new byte[600]).save(Path.Combine(dir, "src/empty.ts"));
+            Assert.Equal("msg_couldntFindAppTs", run());
+            var ts = new Ts().add(100, Ts.file("a.txt", "a")).add(100, Ts.file("b.txt", "b", "k", "pw")).add(100, Ts.file("c.txt", "c"));
+            ts.save(Path.Combine(dir, "src/rec.ts"));
+            Assert.Equal("msg_extractIncompleted", run());
+            call("keys", "k=pw");
+            Assert.Equal("msg_exractCompleted", run());
+            Assert.Equal("b", File.ReadAllText(Path.Combine(dir, "src/b.txt")));
+            ts.add(100, Ts.file("d.txt", "d", badMd5: true)).save(Path.Combine(dir, "src/rec.ts"));
+            Assert.Equal("msg_someFilesCorrupted", run());
+            Assert.Equal("msg_userHasCanceledOperation", run("cancel"));
+            Assert.Equal("succeeded: 1, failed: 4, missed: 2", app.trackStatus);
+        }
+
+        [Fact]
+        public void extractionCompletesAndOffersTheUpdate()
+        {
+            new Ts().add(100, Ts.file("docs/a.txt", "alpha")).add(100, Ts.file("Updates/Setup-9.0.0.msi", "package"))
+                .add(100, new byte[200]).save(Path.Combine(folder("src"), "rec.ts"));
+            new Ts().add(100, new byte[600]).save(Path.Combine(dir, "src/empty.ts"));
+            app.sourceUri = new Uri(folder("src"));
+            app.destinationUri = new Uri(folder("des"));
+            call("autoDeleteSourceFiles", true);
+
+            Assert.Equal("msg_exractCompleted", run());
+            waitFor(() => page.alerts.Length == 3);
+            Assert.Equal(new[] { "alert msg_foundSomeTsFiles form_close_button", "alert msg_foundNewVersion form_install_button form_cancel_button" }, page.alerts.Skip(1));
+            Assert.Equal("alpha", File.ReadAllText(Path.Combine(dir, "des/docs/a.txt")));
+            Assert.Contains("File \"docs/a.txt\" has been extracted.", File.ReadAllText(Path.Combine(dir, "des/log.txt")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(dir, "src")));
+            Assert.Equal(100, app.progressValue);
+            Assert.Equal("good: 2, corrupted: 0, no key: 0", app.statSummary);
+            Assert.Equal("12", call("destinationSize"));
+            Assert.Contains("changed is_busy", page.calls);
+            Assert.Contains("&ea=Extract&ev=msg_exractCompleted", page.calls.Last(x => x.StartsWith("log Usage hit:")));
+            var e = Assert.ThrowsAny<Exception>(() => call("processAlertButton", "msg_foundNewVersion", "form_install_button"));
+            Assert.Contains("LiWinAppProvider.installPackage", e.ToString());
+        }
+
+        [Fact]
+        public void contentsAreOpenedDeletedAndReported()
+        {
+            app.destinationUri = new Uri(folder("des"));
+            call("deleteExtractedFiles");
+            call("reportLog");
+            call("launchContentsViewer");
+            Assert.Equal(new[] { "msg_cantDeleteNonMeltalorDesFolder", "msg_cantFindLogFile", "msg_canFindViewer" }, page.alerts.Select(x => x.Split(' ')[1]));
+
+            new Ts().add(100, Ts.file("Toosheh/a.txt", "a")).add(100, Ts.file("b.txt", new string('b', 400))).save(Path.Combine(folder("src"), "rec.ts"));
+            app.sourceUri = new Uri(folder("src"));
+            Assert.Equal("msg_exractCompleted", run());
+            // Mono's shell can't open a folder or a text file, so the provider's Process.Start fails.
+            Assert.Contains("openStorageUriByShell", Assert.ThrowsAny<Exception>(() => call("reportLog")).ToString());
+            Assert.Contains("openStorageUriByShell", Assert.ThrowsAny<Exception>(() => call("launchContentsExplorer")).ToString());
+
+            call("deleteExtractedFiles");
+            Assert.Equal("alert msg_deleteExtractedFiles form_deleteExtractedFiles_button form_cancel_button", page.alerts.Last());
+            call("processAlertButton", "msg_deleteExtractedFiles", "form_deleteExtractedFiles_button");
+            waitFor(() => page.alerts.Last() == "alert msg_deleteExtractedFilesDone form_close_button");
+            Assert.Equal(new[] { "log.txt" }, Directory.GetFiles(Path.Combine(dir, "des")).Select(Path.GetFileName));
+            Assert.Empty(Directory.GetFiles(Path.Combine(dir, "des/Toosheh")));
+        }
     }
 }
