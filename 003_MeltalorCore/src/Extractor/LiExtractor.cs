@@ -122,9 +122,10 @@ namespace Meltalor.Extractor
                     {
                         tsStat.packets++;
                         read += packet.Length;
-                        if (read * 100 / size != progressValue)
+                        var progress = (int)(read * 100 / size);
+                        if (progress != progressValue)
                         {
-                            progressValue = (int)(read * 100 / size);
+                            progressValue = progress;
                             progressChanged?.Invoke(this, EventArgs.Empty);
                         }
                         int pid = (packet[1] & 0x1F) << 8 | packet[2];
@@ -156,7 +157,7 @@ namespace Meltalor.Extractor
                             continue;
                         unit.Write(packet, offset, packet.Length - offset);
                         // Units that carry no file (tables, video, ...) are dropped at once.
-                        if (unit.Length >= 4 && Encoding.ASCII.GetString(unit.GetBuffer(), 0, 4) != "LIF1")
+                        if (unit.Length >= 4 && !isFile(unit.GetBuffer(), unit.Length))
                             units.Remove(pid);
                     }
 
@@ -166,10 +167,18 @@ namespace Meltalor.Extractor
                 }
         }
 
+        /// <summary>
+        /// A unit carries a file when its first 4 bytes are LIF1.
+        /// </summary>
+        private static bool isFile(byte[] buffer, long length)
+        {
+            return length >= 4 && Encoding.ASCII.GetString(buffer, 0, 4) == "LIF1";
+        }
+
         private void finish(Unit unit, LiTsStreamStat tsStat)
         {
             var data = unit.ToArray();
-            if (data.Length < 4 || Encoding.ASCII.GetString(data, 0, 4) != "LIF1")
+            if (!isFile(data, data.Length))
                 return;
 
             var file = new LiFileStat { result = LiFileResult.corrupted };
