@@ -301,21 +301,29 @@ namespace Meltalor.Extractor.App
 		
 		/// <summary>
 		/// Any failure in reading the provider or loading the file is swallowed, so the object
-		/// still starts from its field defaults and checkDefaults fills the gaps.
+		/// still starts from its field defaults and checkDefaults fills the gaps; a file that failed
+		/// to load is not saved over until a setting changes.
 		/// </summary>
 		public LiSettings()
 		{
+			var isLoaded = false;
 			try
 			{
 				// Set before load so a saved value overrides the mobile default; this assignment
 				// goes through the setter and can schedule a save.
 				desStorageSameAsSrcStorage = LiApp.current.provider.is_mobile;
 				load();
+				isLoaded = true;
 			}
 			catch
 			{
 			}
 			checkDefaults();
+
+			// The saves scheduled above find the flag set and return.
+			if (!isLoaded)
+				lock (updateLock)
+					isSaved = true;
 		}
 
 		/// <summary>
@@ -442,18 +450,30 @@ namespace Meltalor.Extractor.App
 		}
 
 		/// <summary>
-		/// Missing attributes keep the current value; booleans and counters that fail to parse are
-		/// skipped the same way.
+		/// Missing attributes keep the current value; URIs, booleans and counters that fail to parse
+		/// are skipped the same way.
 		/// </summary>
 		public void deserialize(XElement element)
 		{
 			var a = element.Attribute("sourceUri");
 			if (a != null)
-				_sourceUri = new Uri(a.Value);
+				try
+				{
+					_sourceUri = new Uri(a.Value);
+				}
+				catch
+				{
+				}
 
 			a = element.Attribute("destinationUri");
 			if (a != null)
-				_destinationUri = new Uri(a.Value);
+				try
+				{
+					_destinationUri = new Uri(a.Value);
+				}
+				catch
+				{
+				}
 
 			a = element.Attribute("cultureName");
 			if (a != null)

@@ -117,9 +117,9 @@ namespace Meltalor.Extractor
             LiModule.logWriter.logNoLine("Files Versions: ");
             foreach (var fi in versionFiles)
             {
-                String version = FileVersionInfo.GetVersionInfo(fi.FullName).FileVersion;
-                if (version != null)
-                    LiModule.logWriter.logNoLine("{0}: {1}, ", fi.Name, new Version(version).ToString(3));
+                var version = FileVersionInfo.GetVersionInfo(fi.FullName);
+                if (version.FileVersion != null)
+                    LiModule.logWriter.logNoLine("{0}: {1}.{2}.{3}, ", fi.Name, version.FileMajorPart, version.FileMinorPart, version.FileBuildPart);
             }
             LiModule.logWriter.log("OK.");
         }

@@ -126,6 +126,17 @@ namespace Meltalor.Tests
             init();
             foreach (var value in values)
                 Assert.Equal(JsonConvert.SerializeObject(value.Value), call(value.Key));
+
+            // A bad URI is skipped and the rest is read; a file that can't be read is not saved over.
+            var file = Path.Combine(dir, "local/Toosheh/settings.xml");
+            File.WriteAllText(file, "<liSettings sourceUri='relative' cultureName='en'><keys><key name='k1' value='a' /></keys></liSettings>");
+            init();
+            Assert.Equal("\"k1=a\"", call("keys"));
+            Thread.Sleep(1500);
+            File.WriteAllText(file, "<liSettings cultureName='en'>");
+            init();
+            Thread.Sleep(1500);
+            Assert.Equal("<liSettings cultureName='en'>", File.ReadAllText(file));
         }
 
         [Fact]
