@@ -13,9 +13,9 @@ namespace Meltalor.Extractor.App
 	{
 		string systemUserAgent { get; }
 		string systemDeviceType { get; }
-		string systemScreenResoulation { get; }
+		string systemScreenResolution { get; }
 
-		string[] packageExtenstions { get; }
+		string[] packageExtensions { get; }
 
 		Uri defaultDestinationUri { get; }
 
@@ -37,10 +37,10 @@ namespace Meltalor.Extractor.App
 		void installPackage(LiStorageItem packageStorageItem);
 
 
-		bool is_selectSourceSupprted { get; }
+		bool is_selectSourceSupported { get; }
 		void selectSource();
 
-		bool is_selectDestinationSupprted { get; }
+		bool is_selectDestinationSupported { get; }
 		void selectDestination();
 
 

@@ -147,11 +147,11 @@ namespace Meltalor.Extractor.App
 		public bool is_debug { get { return System.Diagnostics.Debugger.IsAttached; } }
 
 		/// <summary>
-		/// Answers the provider's is_{name}Supported (or Supprted) flag; false where it has none.
+		/// Answers the provider's is_{name}Supported flag; false where it has none.
 		/// </summary>
 		public bool is_supported(string name)
 		{
-			var property = typeof(ILiAppProvider).GetProperties().FirstOrDefault(x => x.Name == "is_" + name + "Supported" || x.Name == "is_" + name + "Supprted");
+			var property = typeof(ILiAppProvider).GetProperty("is_" + name + "Supported");
 			return property != null && (bool)property.GetValue(provider);
 		}
 
@@ -228,7 +228,7 @@ namespace Meltalor.Extractor.App
 		public string sourceName { get { return sourceUri == null ? "" : provider.getDisplayTextForUri(sourceUri); } }
 		public string destinationName { get { return destinationUri == null ? "" : provider.getDisplayTextForUri(destinationUri); } }
 
-		public LiStorage openDestStroage(bool createIfNotExists)
+		public LiStorage openDestStorage(bool createIfNotExists)
 		{
 			return provider.openStorageByUri(destinationUri, createIfNotExists);
 		}
@@ -285,7 +285,7 @@ namespace Meltalor.Extractor.App
 			foreach (var uri in uris)
 			{
 				var finder = new LiWiseTsFileFinder("*");
-				finder.start(provider.openStorageByUri(uri, false), settings.wiseFinderSerachLevel);
+				finder.start(provider.openStorageByUri(uri, false), settings.wiseFinderSearchLevel);
 				if (finder.tsStorageItems.Count > 0)
 				{
 					sourceUri = uri;
@@ -426,7 +426,7 @@ namespace Meltalor.Extractor.App
 			try
 			{
 				var finder = new LiWiseTsFileFinder("*");
-				finder.start(source, settings.wiseFinderSerachLevel);
+				finder.start(source, settings.wiseFinderSearchLevel);
 				tsStorageItems = finder.tsStorageItems;
 				if (tsStorageItems.Count == 0)
 					return LiStringId.msg_couldntFindAnyTS;
@@ -473,8 +473,8 @@ namespace Meltalor.Extractor.App
 
 			try
 			{
-				var extensions = provider.packageExtenstions.Select(x => "*." + x).ToArray();
-				newPackage = LiExtractorUtil.findLatestVersion(openDestStroage(false).openStorage("Updates"), extensions, version);
+				var extensions = provider.packageExtensions.Select(x => "*." + x).ToArray();
+				newPackage = LiExtractorUtil.findLatestVersion(openDestStorage(false).openStorage("Updates"), extensions, version);
 			}
 			catch (FileNotFoundException)
 			{
@@ -513,7 +513,7 @@ namespace Meltalor.Extractor.App
 		private void deleteFiles()
 		{
 			setStatus(LiStringId.status_deleting);
-			var destination = openDestStroage(false);
+			var destination = openDestStorage(false);
 			var done = true;
 			foreach (var file in readStat(destination).Where(x => x.result == LiFileResult.good))
 				try

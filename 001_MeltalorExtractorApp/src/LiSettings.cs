@@ -22,7 +22,7 @@ namespace Meltalor.Extractor.App
 		/// </summary>
 		public readonly string settingsStreamName = "settings.xml";
 
-		public readonly int wiseFinderSerachLevel = 2;
+		public readonly int wiseFinderSearchLevel = 2;
 
 		private LiKey[] _keys = new LiKey[0];
 

@@ -17,7 +17,7 @@ namespace Meltalor.Extractor.App
 
 			LiUsageService.send(string.Format("cid={0}&ua={1}&dt={2}&sr={3}&ea={4}&ev={5}",
 				Uri.EscapeDataString(app.settings.anonymousClientId), Uri.EscapeDataString(app.provider.systemUserAgent ?? ""),
-				app.provider.systemDeviceType, app.provider.systemScreenResoulation, Uri.EscapeDataString(action), Uri.EscapeDataString(value ?? "")));
+				app.provider.systemDeviceType, app.provider.systemScreenResolution, Uri.EscapeDataString(action), Uri.EscapeDataString(value ?? "")));
 		}
 	}
 }

@@ -4,22 +4,22 @@ namespace Meltalor.Core
 {
     public static class LiPath
     {
-        private static readonly char[] seperators = { '/', '\\' };
+        private static readonly char[] separators = { '/', '\\' };
 
-        public static string addLastSeperator(string path, char seperator)
+        public static string addLastSeparator(string path, char separator)
         {
-            return path.EndsWith(seperator.ToString()) ? path : path + seperator;
+            return path.EndsWith(separator.ToString()) ? path : path + separator;
         }
 
-        public static string removeLastSeperator(string path)
+        public static string removeLastSeparator(string path)
         {
-            return path.Length > 1 ? path.TrimEnd(seperators) : path;
+            return path.Length > 1 ? path.TrimEnd(separators) : path;
         }
 
         public static string getFileName(string path)
         {
-            path = removeLastSeperator(path);
-            return path.Substring(path.LastIndexOfAny(seperators) + 1);
+            path = removeLastSeparator(path);
+            return path.Substring(path.LastIndexOfAny(separators) + 1);
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace Meltalor.Core
         /// </summary>
         private LiWinStorge(string path, bool createIfNotExists = false)
         {
-            this.path = LiPath.addLastSeperator(path, Path.DirectorySeparatorChar);
+            this.path = LiPath.addLastSeparator(path, Path.DirectorySeparatorChar);
             // A missing directory is either created or reported, so a constructed instance always
             // refers to an existing folder.
             if (!Directory.Exists(path))
@@ -40,12 +40,12 @@ namespace Meltalor.Core
         {
             // The trailing separator is stripped first, or the file name of the path would come
             // out empty.
-            get { return Path.GetFileName(LiPath.removeLastSeperator(path)); }
+            get { return Path.GetFileName(LiPath.removeLastSeparator(path)); }
         }
 
         public Uri uri
         {
-            get { return new Uri(LiPath.addLastSeperator(path, Path.DirectorySeparatorChar)); }
+            get { return new Uri(LiPath.addLastSeparator(path, Path.DirectorySeparatorChar)); }
         }
 
         public long freeSpace

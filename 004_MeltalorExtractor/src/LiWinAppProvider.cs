@@ -10,8 +10,8 @@ namespace Meltalor.Extractor {
     internal class LiWinAppProvider : LiWinCoreProvider, ILiAppProvider {
 
         public LiWinAppProvider() {                       
-            var localSotrage = LiWinStorge.createLiStorage(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), false);            
-            this.localStorage = localSotrage.openStorage("Toosheh", true);
+            var localAppDataStorage = LiWinStorge.createLiStorage(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), false);            
+            this.localStorage = localAppDataStorage.openStorage("Toosheh", true);
             this.systemUserAgent = SystemInfo.userAgent;            
         }
 
@@ -28,12 +28,12 @@ namespace Meltalor.Extractor {
 
         public Uri defaultDestinationUri { get { return new Uri(Environment.GetFolderPath(Environment.SpecialFolder.Personal)); } }
         public string systemDeviceType { get { return SystemInfo.deviceType.ToString(); } }
-        public string systemScreenResoulation { get { return SystemInfo.screenRes; } }
+        public string systemScreenResolution { get { return SystemInfo.screenRes; } }
         public string systemUserAgent { get; internal set; }
-        public string[] packageExtenstions { get { return new String[] { "msi", "exe" }; } }
+        public string[] packageExtensions { get { return new String[] { "msi", "exe" }; } }
         public bool is_installPackageSupported { get { return true; } }
-        public bool is_selectSourceSupprted { get { return true; } }
-        public bool is_selectDestinationSupprted { get { return true; } }
+        public bool is_selectSourceSupported { get { return true; } }
+        public bool is_selectDestinationSupported { get { return true; } }
         public bool is_removableStorageUrisSupported { get { return true; } }
         public bool is_openStorageUriByShellSupported { get { return true; } }
         public bool is_mobile { get { return false; } }
@@ -56,7 +56,7 @@ namespace Meltalor.Extractor {
 
         public Uri[] removableStorageUris {
             get {
-                return getRemovableDrives().Select(x => new Uri(LiPath.addLastSeperator(x.Name, Path.DirectorySeparatorChar))).ToArray();
+                return getRemovableDrives().Select(x => new Uri(LiPath.addLastSeparator(x.Name, Path.DirectorySeparatorChar))).ToArray();
             }
         }
 
@@ -88,7 +88,7 @@ namespace Meltalor.Extractor {
                 fbd.SelectedPath = LiApp.current.sourceUri.LocalPath;
             }
             if (fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-                LiApp.current.sourceUri = new Uri(LiPath.addLastSeperator(fbd.SelectedPath, '\\'));
+                LiApp.current.sourceUri = new Uri(LiPath.addLastSeparator(fbd.SelectedPath, '\\'));
                 LiApp.current.autoFindSource = false;
             }
         }
@@ -99,7 +99,7 @@ namespace Meltalor.Extractor {
                 fbd.SelectedPath = LiApp.current.destinationUri.LocalPath;
             }
             if (fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-                LiApp.current.destinationUri = new Uri(LiPath.addLastSeperator(fbd.SelectedPath, '\\'));
+                LiApp.current.destinationUri = new Uri(LiPath.addLastSeparator(fbd.SelectedPath, '\\'));
                 LiApp.current.desStorageSameAsSrcStorage = false;
             }
         }
@@ -116,7 +116,7 @@ namespace Meltalor.Extractor {
         public string getDisplayTextForUri(Uri uri) {
             var text = uri.LocalPath;
             if (!Path.IsPathRooted(text)) {
-                text = LiPath.removeLastSeperator(text);
+                text = LiPath.removeLastSeparator(text);
             }
             return text;
         }
@@ -128,8 +128,8 @@ namespace Meltalor.Extractor {
         public bool is_launchContentsViewerEnabled {
             get {
                 try {
-                    var updatesStoarge = LiApp.current.openDestStroage(false).openStorageByPath("Updates/viewer", false);
-                    var viewerPackage = LiExtractorUtil.findLatestVersion(updatesStoarge, new string[] { "*TooshehViewer*.exe"}, null);
+                    var updatesStorage = LiApp.current.openDestStorage(false).openStorageByPath("Updates/viewer", false);
+                    var viewerPackage = LiExtractorUtil.findLatestVersion(updatesStorage, new string[] { "*TooshehViewer*.exe"}, null);
                     return viewerPackage != null;
                 }
                 catch {
@@ -142,16 +142,16 @@ namespace Meltalor.Extractor {
 
         public void launchContentsViewer() {
             try {
-                var destRoot = LiApp.current.openDestStroage(false);
+                var destRoot = LiApp.current.openDestStorage(false);
                 var contentsRoot = destRoot.openStorage("Toosheh");
-                var updatesStoarge = destRoot.openStorageByPath("Updates/viewer", false);
-                var viewerPackage = LiExtractorUtil.findLatestVersion(updatesStoarge, new string[] { "*TooshehViewer*.exe", "*TooshehViewer*.cmd" }, null);
+                var updatesStorage = destRoot.openStorageByPath("Updates/viewer", false);
+                var viewerPackage = LiExtractorUtil.findLatestVersion(updatesStorage, new string[] { "*TooshehViewer*.exe", "*TooshehViewer*.cmd" }, null);
 
                 if (viewerPackage == null) {
-                    throw new LiStreamNotFoundException(updatesStoarge.uri, "*TooshehViewer*.exe");
+                    throw new LiStreamNotFoundException(updatesStorage.uri, "*TooshehViewer*.exe");
                 }
 
-                var args = String.Format(" -content-root \"{0}\" -client-id {1}", LiPath.removeLastSeperator(contentsRoot.uri.LocalPath), LiApp.current.settings.anonymousClientId);
+                var args = String.Format(" -content-root \"{0}\" -client-id {1}", LiPath.removeLastSeparator(contentsRoot.uri.LocalPath), LiApp.current.settings.anonymousClientId);
                 System.Diagnostics.ProcessStartInfo proc = new System.Diagnostics.ProcessStartInfo {
                     FileName = viewerPackage.uri.LocalPath,
                     UseShellExecute = true,
