@@ -42,7 +42,7 @@ namespace Meltalor.Extractor
             String statPath = null;
 
             Int32 pidToExtract = 0;
-            bool buegMode = false;
+            bool noclose = false;
 
             String argumentToken = "";
 
@@ -54,7 +54,7 @@ namespace Meltalor.Extractor
 
                 if (argLowered == "/noclose")
                 {
-                    buegMode = true;
+                    noclose = true;
                 }
 
                 // Exits at once, skipping folder creation and logging, even if other arguments
@@ -88,18 +88,18 @@ namespace Meltalor.Extractor
 
 
                 LiModule.logWriter.logNoLine("Listing TS stream...");
-                var sis = getTsStorageItemFromTsPaths(tsPaths.ToArray());
+                var storageItems = getTsStorageItemFromTsPaths(tsPaths.ToArray());
                 LiModule.logWriter.log(", OK.");
 
 
-                start(sis, extractFolder, pidToExtract, buegMode, statPath);
+                start(storageItems, extractFolder, pidToExtract, noclose, statPath);
             }
             catch (Exception e)
             {
                 LiModule.logWriter.log(LiLogType.LOG_ERROR, e.ToString());
             }
 
-            if (buegMode)
+            if (noclose)
             {
                 Console.WriteLine("Press any key to close ...");
                 Console.ReadKey();
@@ -162,8 +162,8 @@ namespace Meltalor.Extractor
 
             reportVersion();
 
-            LiExtractor ex = new LiExtractor(storageItems, LiWinStorge.createLiStorage(extractFolder, false), pidToExtract);
-            ex.start();
+            LiExtractor extractor = new LiExtractor(storageItems, LiWinStorge.createLiStorage(extractFolder, false), pidToExtract);
+            extractor.start();
 
             if (statPath != null)
             {
@@ -172,7 +172,7 @@ namespace Meltalor.Extractor
                 // FileMode.Create replaces any existing statistics file.
                 using (FileStream fstream = new FileStream(statPath, FileMode.Create))
                 {
-                    ex.saveStat(fstream);
+                    extractor.saveStat(fstream);
                 }
 
                 LiModule.logWriter.log(", OK.");
@@ -180,7 +180,7 @@ namespace Meltalor.Extractor
 
             // Zero stream stats means no input yielded a TS stream, yet the finish messages still
             // follow.
-            if (ex.stat.tsStreamStats.Count == 0) LiModule.logWriter.log(LiLogType.LOG_ERROR, "Could not find any TS File!");
+            if (extractor.stat.tsStreamStats.Count == 0) LiModule.logWriter.log(LiLogType.LOG_ERROR, "Could not find any TS File!");
             LiModule.logWriter.log("Files have been extracted into:\n\r   \"{0}\"", extractFolder);
             LiModule.logWriter.log("Extraction has been finished.");
             
