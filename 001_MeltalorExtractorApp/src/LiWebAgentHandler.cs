@@ -12,7 +12,7 @@ namespace Meltalor.Extractor.App
         /// Turns a C# string into a double-quoted JavaScript string literal, or the bare literal
         /// null when value is null. Example: a\b"c becomes "a\\b'c".
         /// </summary>
-        private string ps(string value)
+        private string toJsLiteral(string value)
         {
             if (value != null)
             {
@@ -32,11 +32,10 @@ namespace Meltalor.Extractor.App
             return ("null");
         }
 
-        private string ps(bool value)
+        private string toJsLiteral(bool value)
         {
             // bool.ToString gives "True"/"False"; JavaScript only accepts lowercase true/false.
-            string val = value.ToString().ToLower();
-            return (val);
+            return value.ToString().ToLower();
         }
 
         #endregion helpers
@@ -45,7 +44,7 @@ namespace Meltalor.Extractor.App
 
         public void clearLog()
         {
-            LiApp.current.provider.runJavaScript(String.Format("liAgent.handler.clearLog();"));
+            LiApp.current.provider.runJavaScript("liAgent.handler.clearLog();");
         }
 
         public void on_propertyChanged(string propertyName)
@@ -53,7 +52,7 @@ namespace Meltalor.Extractor.App
             LiApp.current.provider.runJavaScript(
                 String.Format(
                     "liAgent.handler.on_propertyChanged({0});",
-                    this.ps(propertyName)));
+                    this.toJsLiteral(propertyName)));
         }
 
         public void showAlert(
@@ -70,9 +69,9 @@ namespace Meltalor.Extractor.App
             LiApp.current.provider.runJavaScript(
                 String.Format(
                     "liAgent.handler.showAlert({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8});",
-                    this.ps(type.ToString()), this.ps(messageId), this.ps(messageText),
-                    this.ps(buttonId1), this.ps(buttonText1), this.ps(buttonId2), this.ps(buttonText2),
-                    this.ps(isRTL), timeout));
+                    this.toJsLiteral(type.ToString()), this.toJsLiteral(messageId), this.toJsLiteral(messageText),
+                    this.toJsLiteral(buttonId1), this.toJsLiteral(buttonText1), this.toJsLiteral(buttonId2), this.toJsLiteral(buttonText2),
+                    this.toJsLiteral(isRTL), timeout));
         }
 
         public void writeLog(LiLogType logType, bool newLine, string value)
@@ -91,12 +90,12 @@ namespace Meltalor.Extractor.App
             LiApp.current.provider.runJavaScript(
                 String.Format(
                     "liAgent.handler.writeLog({0}, {1}, {2});",
-                    this.ps(logType.ToString()), this.ps(newLine), this.ps(value)));
+                    this.toJsLiteral(logType.ToString()), this.toJsLiteral(newLine), this.toJsLiteral(value)));
         }
 
         public void clearAlerts()
         {
-            LiApp.current.provider.runJavaScript(String.Format("liAgent.handler.clearAlerts();"));
+            LiApp.current.provider.runJavaScript("liAgent.handler.clearAlerts();");
         }
 
         public void goBack()

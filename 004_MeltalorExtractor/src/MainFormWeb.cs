@@ -99,8 +99,7 @@ namespace Meltalor.Extractor
 				return;
 			const string featureControl = @"SOFTWARE\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION";
 
-			var rootKey = Registry.CurrentUser;
-			var userKey = rootKey.CreateSubKey(featureControl);
+			var userKey = Registry.CurrentUser.CreateSubKey(featureControl);
 			// The value is keyed by the running executable's file name, so a renamed or hosted
 			// process gets a separate entry.
 			userKey.SetValue(Process.GetCurrentProcess().ProcessName + ".exe", ieMode, RegistryValueKind.DWord);
@@ -117,7 +116,7 @@ namespace Meltalor.Extractor
 			{
 				if (webBrowser.IsDisposed)
 					return;
-				webBrowser.Document.InvokeScript("eval", new object[] { script })?.ToString();
+				webBrowser.Document.InvokeScript("eval", new object[] { script });
 			}));
 		}
 
